@@ -108,6 +108,7 @@ namespace Explorer
             popupMenuSolutions = _menuManager.CreatePopupMenu("Project", _rm.GetString("ExplorerMenuCaption"));
             AddCommandMenu(popupMenuSolutions, staticCommands["OpenFolderCommand"], 1);
             AddCommandMenu(popupMenuSolutions, staticCommands["CollapseCommand"], 2);
+            AddCommandMenu(popupMenuSolutions, staticCommands["ExecuteCommand"], 3);
 
             // Folders
             popupMenuSolutions = _menuManager.CreatePopupMenu("Folder", _rm.GetString("ExplorerMenuCaption"));
@@ -144,7 +145,7 @@ namespace Explorer
         /// </summary>
         private void InitializeLog4Net()
         {
-            Configuration appConfig = ConfigurationManager.OpenExeConfiguration(Assembly.GetExecutingAssembly().Location);
+            System.Configuration.Configuration appConfig = System.Configuration.ConfigurationManager.OpenExeConfiguration(Assembly.GetExecutingAssembly().Location);
             // Reads the log4net settings from the add-in assembly's own .config file and reloads
             // them whenever that file changes.
             XmlConfigurator.ConfigureAndWatch(new FileInfo(appConfig.FilePath));

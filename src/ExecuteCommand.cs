@@ -83,7 +83,7 @@ namespace Explorer
             Directory.SetCurrentDirectory(GetFolderPath(assemblyPath));
 
             // Starts the process
-            Process.Start(assemblyPath);
+            System.Diagnostics.Process.Start(assemblyPath);
             _logger.DebugFormat("Finished to execute the application");
         }
 

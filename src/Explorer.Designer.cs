@@ -232,7 +232,7 @@ namespace Explorer {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to load SearchEngineUrls.xml file..
+        ///   Looks up a localized string similar to Unable to load SearchEngineUrls.xml file : {0}.
         /// </summary>
         internal static string UnableToLoadSearchEngineUrlsException {
             get {

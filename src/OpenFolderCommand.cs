@@ -37,7 +37,7 @@ namespace Explorer
             _logger.DebugFormat("Starting to open the following folder : '{0}'", folderPath);
             // The parameter is prefixed to the path with no separator, so any needed trailing
             // space must be in the configured value.
-            Process.Start(GetFileManagerPath(appConfig), GetParameter(appConfig) + folderPath);
+            System.Diagnostics.Process.Start(GetFileManagerPath(appConfig), GetParameter(appConfig) + folderPath);
             _logger.Debug("Finished to open the folder");
         }
         private string GetFileManagerPath(System.Configuration.Configuration appConfig)
