@@ -39,15 +39,17 @@ namespace Explorer
             {
                 SearchEngineUrlsFile searchEngineUrlFile = new SearchEngineUrlsFile();
                 XmlSerializer serializer = new XmlSerializer(searchEngineUrlFile.GetType());
-                TextReader reader = new StreamReader(GetSearchEngineUrlsFilePath());
-                XmlReaderSettings settings = new XmlReaderSettings();
-                // A file holding a DOCTYPE is rejected, with no resolver for external content, and
-                // surfaces as UnableToLoadSearchEngineUrls.
-                settings.DtdProcessing = DtdProcessing.Prohibit;
-                settings.XmlResolver = null;
-                XmlReader xmlReader = XmlReader.Create(reader, settings);
-                searchEngineUrlFile = (SearchEngineUrlsFile)serializer.Deserialize(xmlReader);
-                reader.Close();
+                // Closed by the using block, also when the file fails to load.
+                using (TextReader reader = new StreamReader(GetSearchEngineUrlsFilePath()))
+                {
+                    XmlReaderSettings settings = new XmlReaderSettings();
+                    // A file holding a DOCTYPE is rejected, with no resolver for external content, and
+                    // surfaces as UnableToLoadSearchEngineUrls.
+                    settings.DtdProcessing = DtdProcessing.Prohibit;
+                    settings.XmlResolver = null;
+                    XmlReader xmlReader = XmlReader.Create(reader, settings);
+                    searchEngineUrlFile = (SearchEngineUrlsFile)serializer.Deserialize(xmlReader);
+                }
                 searchEngineUrls = searchEngineUrlFile.SearchEngineUrls;
             }
             catch (Exception ex)
