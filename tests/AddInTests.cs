@@ -41,8 +41,8 @@ namespace Explorer.Tests
         public void Dispose()
         {
             Environment.CurrentDirectory = currentDirectory;
-            File.WriteAllText(ConfigPath, config);
-            File.WriteAllText(UrlsPath, urls);
+            Restore(ConfigPath, config);
+            Restore(UrlsPath, urls);
             Directory.Delete(folder, true);
         }
 
@@ -198,7 +198,29 @@ namespace Explorer.Tests
             {
                 settings.Add(new XElement("add", new XAttribute("key", "OpenFolderCommandParameter"), new XAttribute("value", parameter)));
             }
-            document.Save(ConfigPath);
+            Restore(ConfigPath, document.ToString());
+        }
+
+        // Writes the file unless it holds the text already. log4net watches Explorer.dll.config and reads it
+        // again when it changes: waits while it does.
+        private static void Restore(string path, string text)
+        {
+            if (File.Exists(path) && File.ReadAllText(path) == text)
+            {
+                return;
+            }
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    File.WriteAllText(path, text);
+                    return;
+                }
+                catch (IOException) when (i < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         private void Load()
