@@ -22,7 +22,7 @@ namespace DevEnv
 
         public Host(string solutionPath)
         {
-            Root = new Node(this, null, null);
+            Root = new Node(this, null);
             string path = Path.GetFullPath(solutionPath);
             Node solution = Root.Add(new Element(typeof(Solution), path, "Name", Path.GetFileNameWithoutExtension(path), "Path", path));
             string folder = Path.GetDirectoryName(path);

@@ -16,15 +16,13 @@ namespace DevEnv
         private readonly Host host;
         private readonly List<Node> children = new List<Node>();
 
-        public Node(Host host, Node parent, Element element)
+        public Node(Host host, Element element)
         {
             this.host = host;
-            Parent = parent;
             Element = element;
             Expanded = true;
         }
 
-        public Node Parent { get; private set; }
         public Element Element { get; private set; }
         public bool Expanded { get; set; }
         public bool Selected { get; set; }
@@ -61,7 +59,7 @@ namespace DevEnv
 
         public Node Add(Element element)
         {
-            Node child = new Node(host, this, element);
+            Node child = new Node(host, element);
             children.Add(child);
             return child;
         }
