@@ -167,7 +167,7 @@ namespace DevEnv
             string outputPath = value("OutputPath") ?? @"bin\Debug\" + (targetFramework == null ? "" : targetFramework + @"\");
             string folder = Path.GetDirectoryName(path) + Path.DirectorySeparatorChar;
             Element element = new Element(typeof(Project), path, "Name", name, "FullPath", folder, "FileName", Path.GetFileName(path), "OutputFileName", outputFileName);
-            element.ConfigurationManager = new Configuration(new Element(null, null, "OutputPath", outputPath).Properties);
+            element.ConfigurationManager = new Configuration(new PropertyList("OutputPath", outputPath));
             return element;
         }
 

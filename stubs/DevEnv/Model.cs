@@ -90,11 +90,7 @@ namespace DevEnv
         {
             Kind = kind;
             FullName = fullName;
-            Properties = new PropertyList();
-            for (int i = 0; i < properties.Length; i += 2)
-            {
-                Properties.Items.Add(new Property { Name = properties[i], Value = properties[i + 1] });
-            }
+            Properties = new PropertyList(properties);
         }
 
         public Type Kind { get; private set; }
@@ -124,6 +120,15 @@ namespace DevEnv
     public class PropertyList
     {
         public readonly List<Property> Items = new List<Property>();
+
+        /// <summary>The properties, from their names and values in turn.</summary>
+        public PropertyList(params string[] namesAndValues)
+        {
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+            {
+                Items.Add(new Property { Name = namesAndValues[i], Value = namesAndValues[i + 1] });
+            }
+        }
 
         public IEnumerator GetEnumerator()
         {
@@ -235,31 +240,33 @@ namespace DevEnv
 
         public void WordLeft(bool extend, int count)
         {
+            int offset = active;
             for (int i = 0; i < count; i++)
             {
-                active = WordStartLeftOf(active);
+                offset = WordStartLeftOf(offset);
             }
-            if (!extend)
-            {
-                anchor = active;
-            }
+            MoveTo(offset, extend);
         }
 
         public void WordRight(bool extend, int count)
         {
+            int offset = active;
             for (int i = 0; i < count; i++)
             {
-                active = WordStartRightOf(active);
+                offset = WordStartRightOf(offset);
             }
-            if (!extend)
-            {
-                anchor = active;
-            }
+            MoveTo(offset, extend);
         }
 
         public void MoveToPoint(Point point, bool extend)
         {
-            active = point.Offset;
+            MoveTo(point.Offset, extend);
+        }
+
+        // Moves the caret, and the selection's other end with it unless the selection is extended.
+        private void MoveTo(int offset, bool extend)
+        {
+            active = offset;
             if (!extend)
             {
                 anchor = active;
