@@ -72,8 +72,7 @@ namespace Explorer
 
             // Check is an exe
             FileInfo fileInfo = new FileInfo(assemblyPath);
-            // Equals is ordinal and case-sensitive, so an ".EXE" extension is rejected.
-            if (!fileInfo.Extension.Equals(".exe"))
+            if (!fileInfo.Extension.Equals(".exe", StringComparison.OrdinalIgnoreCase))
             {
                 _logger.Error("The extension of the assembly must be '.exe'");
                 throw new ExplorerException(ExplorerException.ExceptionType.IncorrectOutputTypeProject);
