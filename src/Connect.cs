@@ -96,39 +96,39 @@ namespace Explorer
             Dictionary<string, CommandBase> staticCommands = CreateStaticCommands();
 
             // Solutions
-            CommandBarPopup popupMenuSolutions = _menuManager.CreatePopupMenu("Solution", _rm.GetString("ExplorerMenuCaption"));
+            CommandBarPopup popupMenu = _menuManager.CreatePopupMenu("Solution", _rm.GetString("ExplorerMenuCaption"));
             // Positions are 1-based inside each popup. A null popup makes AddCommandMenu skip the
             // entry, so a missing command bar only loses its items.
-            AddCommandMenu(popupMenuSolutions, staticCommands["OpenFolderCommand"], 1);
-            AddCommandMenu(popupMenuSolutions, staticCommands["CollapseCommand"], 2);
-            AddCommandMenu(popupMenuSolutions, staticCommands["LogCommandBarsCommand"], 3);
-            AddCommandMenu(popupMenuSolutions, staticCommands["LogItemPropertiesCommand"], 4);
+            AddCommandMenu(popupMenu, staticCommands["OpenFolderCommand"], 1);
+            AddCommandMenu(popupMenu, staticCommands["CollapseCommand"], 2);
+            AddCommandMenu(popupMenu, staticCommands["LogCommandBarsCommand"], 3);
+            AddCommandMenu(popupMenu, staticCommands["LogItemPropertiesCommand"], 4);
 
             // Projects
-            popupMenuSolutions = _menuManager.CreatePopupMenu("Project", _rm.GetString("ExplorerMenuCaption"));
-            AddCommandMenu(popupMenuSolutions, staticCommands["OpenFolderCommand"], 1);
-            AddCommandMenu(popupMenuSolutions, staticCommands["CollapseCommand"], 2);
-            AddCommandMenu(popupMenuSolutions, staticCommands["ExecuteCommand"], 3);
+            popupMenu = _menuManager.CreatePopupMenu("Project", _rm.GetString("ExplorerMenuCaption"));
+            AddCommandMenu(popupMenu, staticCommands["OpenFolderCommand"], 1);
+            AddCommandMenu(popupMenu, staticCommands["CollapseCommand"], 2);
+            AddCommandMenu(popupMenu, staticCommands["ExecuteCommand"], 3);
 
             // Folders
-            popupMenuSolutions = _menuManager.CreatePopupMenu("Folder", _rm.GetString("ExplorerMenuCaption"));
-            AddCommandMenu(popupMenuSolutions, staticCommands["OpenFolderCommand"], 1);
+            popupMenu = _menuManager.CreatePopupMenu("Folder", _rm.GetString("ExplorerMenuCaption"));
+            AddCommandMenu(popupMenu, staticCommands["OpenFolderCommand"], 1);
 
             // Web Projects
-            popupMenuSolutions = _menuManager.CreatePopupMenu("Web Project Folder", _rm.GetString("ExplorerMenuCaption"));
-            AddCommandMenu(popupMenuSolutions, staticCommands["OpenFolderCommand"], 1);
+            popupMenu = _menuManager.CreatePopupMenu("Web Project Folder", _rm.GetString("ExplorerMenuCaption"));
+            AddCommandMenu(popupMenu, staticCommands["OpenFolderCommand"], 1);
 
             // Web Folders
-            popupMenuSolutions = _menuManager.CreatePopupMenu("Web Folder", _rm.GetString("ExplorerMenuCaption"));
-            AddCommandMenu(popupMenuSolutions, staticCommands["OpenFolderCommand"], 1);
+            popupMenu = _menuManager.CreatePopupMenu("Web Folder", _rm.GetString("ExplorerMenuCaption"));
+            AddCommandMenu(popupMenu, staticCommands["OpenFolderCommand"], 1);
 
             // Code Window
-            popupMenuSolutions = _menuManager.CreatePopupMenu("Code Window", _rm.GetString("ExplorerMenuCaption"));
+            popupMenu = _menuManager.CreatePopupMenu("Code Window", _rm.GetString("ExplorerMenuCaption"));
             // Checked here because the nested popup below is created directly, not through the
             // null-tolerant AddCommandMenu.
-            if (popupMenuSolutions != null)
+            if (popupMenu != null)
             {
-                CommandBarPopup subPopupMenu = _menuManager.CreatePopupMenu(popupMenuSolutions, _rm.GetString("SearchHelpOnWebMenuCaption"), 1);
+                CommandBarPopup subPopupMenu = _menuManager.CreatePopupMenu(popupMenu, _rm.GetString("SearchHelpOnWebMenuCaption"), 1);
                 // The search engine file is read here, while connecting. If it is missing or
                 // unreadable, an ExplorerException leaves OnConnection after all other menus are
                 // already added.
