@@ -43,7 +43,7 @@ namespace Explorer
         /// </summary>
         private void OpenBrowser(string selectedText)
         {
-            ((_DTE)Application.DTE).ItemOperations.Navigate(SearchEngineUrl + HttpUtility.UrlEncode(selectedText),
+            Application.DTE.ItemOperations.Navigate(SearchEngineUrl + HttpUtility.UrlEncode(selectedText),
                 vsNavigateOptions.vsNavigateOptionsNewWindow);
         }
         /// <summary>
